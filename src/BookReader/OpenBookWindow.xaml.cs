@@ -423,8 +423,8 @@ namespace BookReader
 
         private void Left_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (VM.CurrentChapterPage > 0) {
-                Model.Chapter chapter = VM.ChapterCollection[VM.CurrentChapterPage - 1];
+            if (VM.CurrentChapterPage > 1) {
+                Model.Chapter chapter = VM.ChapterCollection[VM.CurrentChapterPage - 2];
                 if (chapter !=null) {
                     VM.SwitchChapterBook(chapter);
                 }
