@@ -1,0 +1,36 @@
+using BookReader.Model;
+using BookReader.ViewModel;
+using System.Linq;
+using Xunit;
+
+// 测试共用程序目录下的同一个数据库文件
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BookReader.Tests
+{
+    public class BookshelfTests
+    {
+        [Fact]
+        public void LoadListsStoredBooksAndSearchFiltersByName()
+        {
+            using (var context = new ORMContext())
+            {
+                context.ToDoBookInfoList.RemoveRange(context.ToDoBookInfoList);
+                context.ToDoBookInfoList.Add(new BookInfo { BookMd5Code = "1", BookName = "Three Body", BookExtension = ".txt" });
+                context.ToDoBookInfoList.Add(new BookInfo { BookMd5Code = "2", BookName = "三体 THREE", BookExtension = ".epub" });
+                context.ToDoBookInfoList.Add(new BookInfo { BookMd5Code = "3", BookName = "围城", BookExtension = ".txt" });
+                context.SaveChanges();
+            }
+            var vm = new MainViewModel();
+
+            vm.LoadedCommand.Execute(null);
+            Assert.Equal(new[] { "1", "2", "3" }, vm.AllBook.Select(x => x.BookMd5Code).OrderBy(x => x));
+
+            vm.SearchBookCommand.Execute("three");
+            Assert.Equal(new[] { "1", "2" }, vm.AllBook.Select(x => x.BookMd5Code).OrderBy(x => x));
+
+            vm.SearchBookCommand.Execute("");
+            Assert.Equal(2, vm.AllBook.Count);
+        }
+    }
+}
