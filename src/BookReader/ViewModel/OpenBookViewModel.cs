@@ -228,14 +228,16 @@ namespace BookReader.ViewModel
         /// </summary>
         static TextPointer GetTextPosition(TextPointer start, int index)
         {
+            var last = start;
             for (var position = start; position != null; position = position.GetNextContextPosition(LogicalDirection.Forward))
             {
                 if (position.GetPointerContext(LogicalDirection.Forward) == TextPointerContext.Text)
                 {
-                    var count = index - new TextRange(start, position).Text.Length;
-                    if (count <= position.GetTextRunLength(LogicalDirection.Forward))
+                    index -= new TextRange(last, position).Text.Length;//只数上一段文字以来的字符
+                    last = position;
+                    if (index <= position.GetTextRunLength(LogicalDirection.Forward))
                     {
-                        return position.GetPositionAtOffset(count);
+                        return position.GetPositionAtOffset(index);
                     }
                 }
             }
