@@ -1,5 +1,7 @@
 using BookReader.Model;
 using BookReader.ViewModel;
+using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -31,6 +33,32 @@ namespace BookReader.Tests
 
             vm.SearchBookCommand.Execute("");
             Assert.Equal(2, vm.AllBook.Count);
+        }
+
+        [Fact]
+        public void DeleteBookRemovesOnlyItsOwnFileWhenTwoBooksShareAName()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Books")).FullName;
+            var first = Path.Combine(folder, "同名.txt");
+            var second = Path.Combine(folder, "2.txt");
+            File.WriteAllText(first, "一");
+            File.WriteAllText(second, "二");
+            using (var context = new ORMContext())
+            {
+                context.ToDoBookInfoList.RemoveRange(context.ToDoBookInfoList);
+                context.ToDoBookInfoList.Add(new BookInfo { BookMd5Code = "1", BookName = "同名", BookExtension = ".txt", BookPath = first });
+                context.ToDoBookInfoList.Add(new BookInfo { BookMd5Code = "2", BookName = "同名", BookExtension = ".txt", BookPath = second });
+                context.SaveChanges();
+            }
+            var vm = new MainViewModel();
+            vm.LoadedCommand.Execute(null);
+
+            vm.SelectBookInfo = vm.AllBook.Single(x => x.BookMd5Code == "2");
+            vm.DeleteBookCommand.Execute(null);
+
+            Assert.Equal("1", vm.AllBook.Single().BookMd5Code);
+            Assert.True(File.Exists(first));
+            Assert.False(File.Exists(second));
         }
     }
 }

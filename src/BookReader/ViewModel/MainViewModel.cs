@@ -102,6 +102,10 @@ namespace BookReader.ViewModel
 
                     if (book == null)
                     {
+                        if (File.Exists(savefilpath) && MD5Code.GetMD5HashFromFile(savefilpath) != md5)//同名而内容不同的书籍，以 MD5 为文件名另存
+                        {
+                            savefilpath = Path.Combine(App.FileSavePath, md5 + Path.GetExtension(dialog.FileName));
+                        }
                         if (!File.Exists(savefilpath))
                         {
                             File.Copy(dialog.FileName, savefilpath);
@@ -159,7 +163,7 @@ namespace BookReader.ViewModel
 
                         context.SaveChanges();//保存数据到数据库
 
-                        var filpath = Path.Combine(App.FileSavePath, SelectBookInfo.BookName + SelectBookInfo.BookExtension);//拼接完整书籍文件名
+                        var filpath = SelectBookInfo.BookPath;//书籍文件（同名书籍的文件名不同）
 
                         if (File.Exists(filpath))
                         {
