@@ -27,6 +27,7 @@ namespace BookReader
             ShowTimer.Tick += new EventHandler(ShowCurTimer);
             ShowTimer.Interval = new TimeSpan(0, 0, 0, 1);// 时间间隔为一秒  
             ShowTimer.Start();
+            Closed += delegate { ShowTimer.Stop(); };//关闭窗口时停止计时器
             this.Left = 0;
             this.Top = 0;
             this.Width = SystemParameters.WorkArea.Width;
