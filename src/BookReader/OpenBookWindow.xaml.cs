@@ -241,7 +241,7 @@ namespace BookReader
             {
                 reader.Focus();
                 int pageNumber;
-                if (int.TryParse(txtPage.Text.Trim(), out pageNumber) && pageNumber > 0) {
+                if (int.TryParse(txtPage.Text.Trim(), out pageNumber) && pageNumber > 0 && pageNumber <= VM.ChapterCollection.Count) {
                     VM.SwitchChapterBook(VM.ChapterCollection[pageNumber - 1]);
                 }
             }

@@ -257,6 +257,10 @@ namespace BookReader.ViewModel
         /// </summary>
         void AddBookMark()
         {
+            if (ChapterCollection.Count == 0)
+            {
+                return;
+            }
             var paragraph = Reader.Selection?.Start.Paragraph;
             var chapter = paragraph == null ? ChapterCollection[CurrentChapterPage - 1] : GetChapter(paragraph.ContentStart);
             var text = paragraph == null ? chapter.Title : new TextRange(paragraph.ContentStart, paragraph.ContentEnd).Text;
