@@ -325,7 +325,7 @@ namespace BookReader
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void DeleteBook_Click(object sender, RoutedEventArgs e)
+        private void DeleteBookMark_Click(object sender, RoutedEventArgs e)
         {
             VM.DeleteBookMark((sender as Button)?.DataContext as Model.BookMark);
         }
