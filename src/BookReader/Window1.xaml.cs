@@ -15,9 +15,6 @@ namespace BookReader
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            var s = new FlowDocument();
-
-
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
@@ -30,7 +27,7 @@ namespace BookReader
                 flow.Blocks.Add(paragraph);
             }
 
-            abc.Document = flow;
+            reader.Document = flow;
 
         }
     }
