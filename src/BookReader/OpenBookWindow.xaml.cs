@@ -467,7 +467,7 @@ namespace BookReader
             DoubleAnimation doubleAnimation = new DoubleAnimation(0, 1, new Duration(TimeSpan.FromSeconds(0.2)));
             doubleAnimation.Completed += delegate
             {
-                GridTest.Width = new GridLength(240);
+                directoryColumn.Width = new GridLength(240);
             };
             st.BeginAnimation(ScaleTransform.ScaleXProperty, doubleAnimation, HandoffBehavior.Compose);
         }
@@ -484,7 +484,7 @@ namespace BookReader
             DoubleAnimation doubleAnimation = new DoubleAnimation(1, 0, new Duration(TimeSpan.FromSeconds(0.2)));
             doubleAnimation.Completed += delegate
             {
-                GridTest.Width = new GridLength(0);
+                directoryColumn.Width = new GridLength(0);
             };
             st.BeginAnimation(ScaleTransform.ScaleXProperty, doubleAnimation, HandoffBehavior.Compose);
         }
