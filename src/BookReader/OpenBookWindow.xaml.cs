@@ -88,32 +88,32 @@ namespace BookReader
         private void BtnShrink_Click(object sender, RoutedEventArgs e)
         {
             TranslateTransform translate = new TranslateTransform();//转换器 
-            DoubleAnimation Blur = new DoubleAnimation();
+            DoubleAnimation animation = new DoubleAnimation();
             Duration duration = new Duration(TimeSpan.FromSeconds(0.3));
             gridTop.RenderTransform = translate;//定了 将你要变的东西改成转换器
             translate.Y = 0;
-            Blur.To = -35;
-            Blur.Duration = duration;
-            Blur.Completed += delegate
+            animation.To = -35;
+            animation.Duration = duration;
+            animation.Completed += delegate
             {
                 gridTop.Visibility = Visibility.Hidden;
                 btnUnfold.Visibility = Visibility.Visible;
 
             };
-            translate.BeginAnimation(TranslateTransform.YProperty, Blur);
+            translate.BeginAnimation(TranslateTransform.YProperty, animation);
 
             TranslateTransform translate1 = new TranslateTransform();
-            DoubleAnimation Blur1 = new DoubleAnimation();
+            DoubleAnimation animation1 = new DoubleAnimation();
             gridBottom.RenderTransform = translate1;
             translate1.Y = 0;
-            Blur1.To = 35;
-            Blur1.Duration = duration;
-            Blur1.Completed += delegate
+            animation1.To = 35;
+            animation1.Duration = duration;
+            animation1.Completed += delegate
             {
 
                 gridBottom.Visibility = Visibility.Hidden;
             };
-            translate1.BeginAnimation(TranslateTransform.YProperty, Blur1);
+            translate1.BeginAnimation(TranslateTransform.YProperty, animation1);
 
         }
         /// <summary>
@@ -126,23 +126,23 @@ namespace BookReader
             btnUnfold.Visibility = Visibility.Hidden;
             gridTop.Visibility = Visibility.Visible;
             TranslateTransform translate = new TranslateTransform();//转换器 
-            DoubleAnimation Blur = new DoubleAnimation();
+            DoubleAnimation animation = new DoubleAnimation();
             Duration duration = new Duration(TimeSpan.FromSeconds(0.3));
             gridTop.RenderTransform = translate;//定了 将你要变的东西改成转换器
             translate.Y = -35;
-            Blur.To = 0;
-            Blur.Duration = duration;
-            translate.BeginAnimation(TranslateTransform.YProperty, Blur);
+            animation.To = 0;
+            animation.Duration = duration;
+            translate.BeginAnimation(TranslateTransform.YProperty, animation);
 
 
             gridBottom.Visibility = Visibility.Visible;
             TranslateTransform translate1 = new TranslateTransform();
-            DoubleAnimation Blur1 = new DoubleAnimation();
+            DoubleAnimation animation1 = new DoubleAnimation();
             gridBottom.RenderTransform = translate1;
             translate1.Y = 35;
-            Blur1.To = 0;
-            Blur1.Duration = duration;
-            translate1.BeginAnimation(TranslateTransform.YProperty, Blur1);
+            animation1.To = 0;
+            animation1.Duration = duration;
+            translate1.BeginAnimation(TranslateTransform.YProperty, animation1);
 
 
         }
@@ -212,12 +212,12 @@ namespace BookReader
         {
             ModifyAppSource("#F0E5CD", "#FBF0D9", "#5B4A31");
         }
-        public void ModifyAppSource(string color_1, string color_2, string color_3)
+        public void ModifyAppSource(string chapterBackground, string contentBackground, string contentForeground)
         {
             BrushConverter brushConvert = new BrushConverter();
-            Application.Current.Resources["BookChapterBackground"] = (Brush)brushConvert.ConvertFromString(color_1);
-            Application.Current.Resources["BookContentBackground"] = (Brush)brushConvert.ConvertFromString(color_2);
-            Application.Current.Resources["BookContentForeBackground"] = (Brush)brushConvert.ConvertFromString(color_3);
+            Application.Current.Resources["BookChapterBackground"] = (Brush)brushConvert.ConvertFromString(chapterBackground);
+            Application.Current.Resources["BookContentBackground"] = (Brush)brushConvert.ConvertFromString(contentBackground);
+            Application.Current.Resources["BookContentForeBackground"] = (Brush)brushConvert.ConvertFromString(contentForeground);
 
         }
         /// <summary>
